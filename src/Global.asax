@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="VALRELIO.Services.ESignature.Web.Global" Language="C#" %>
