@@ -9,7 +9,7 @@
             <asp:Button ID="Button1" runat="server" Text="验签" OnClick="Button1_Click" /></p>
         <p><asp:Label ID="Label3" runat="server" Text="设备类型" /> <asp:TextBox ID="txtDeviceType" runat="server" />
             <asp:Label ID="Label4" runat="server" Text="证书微缩图" /> <asp:TextBox ID="txtCerthash" runat="server" /></p>
-        <p><asp:Label ID="Label7" runat="server" Text="原文" /> <asp:TextBox ID="txtBufferBase64" runat="server" TextMode="MultiLine" /></p>
+        <p><asp:Label ID="Label7" runat="server" Text="原文(BASE64)" /> <asp:TextBox ID="txtBufferBase64" runat="server" TextMode="MultiLine" /></p>
         <p><asp:Label ID="Label8" runat="server" Text="裸签名(BASE64)" /> <asp:TextBox ID="txtRawSignResultBase64" runat="server" TextMode="MultiLine" />
             <asp:Button ID="Button2" runat="server" Text="裸签名验签" OnClick="Button2_Click" /></p>
         <p><asp:Label ID="Label5" runat="server" /> <asp:TextBox ID="TextBox5" runat="server" />

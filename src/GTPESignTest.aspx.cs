@@ -25,8 +25,7 @@ namespace VALRELIO.Services.ESignature.Web
         protected void Button2_Click(object sender, EventArgs e)
         {
             txtOutput.Text = "";
-            byte[] data = System.Text.Encoding.GetEncoding("gb2312").GetBytes(txtBufferBase64.Text);
-            ESServerVerifyResult rtResult = ESignServiceProxy.Instance.ServerVerifyRaw(txtDeviceType.Text, txtCerthash.Text, Convert.ToBase64String(data), txtRawSignResultBase64.Text);
+            ESServerVerifyResult rtResult = ESignServiceProxy.Instance.ServerVerifyRaw(txtDeviceType.Text, txtCerthash.Text, txtBufferBase64.Text, txtRawSignResultBase64.Text);
             if (rtResult != null && rtResult.Success)
             {
                 myOutput("\r\n验签通过：\r\n签名人ID：" + rtResult.UserID

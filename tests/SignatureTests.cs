@@ -65,9 +65,10 @@ namespace VALRELIO.Services.ESignature.Tests
         public void Button2VerifiesARawSignature()
         {
             Upload();
-            string raw = Convert.ToBase64String(((RSACryptoServiceProvider)Cert.PrivateKey).SignData(Encoding.GetEncoding("gb2312").GetBytes(Text), "SHA1"));
-            Assert.Contains(Passed, new Page().Click(true, Text, raw));
-            Assert.Equal("签名验证失败\r\n", new Page().Click(true, Text + "改", raw));
+            byte[] buffer = { 0x01, 0xFF, 0x00, 0x80 };
+            string raw = Convert.ToBase64String(((RSACryptoServiceProvider)Cert.PrivateKey).SignData(buffer, "SHA1"));
+            Assert.Contains(Passed, new Page().Click(true, Convert.ToBase64String(buffer), raw));
+            Assert.Equal("签名验证失败\r\n", new Page().Click(true, "AQ==", raw));
         }
 
         [Fact]
