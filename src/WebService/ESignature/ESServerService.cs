@@ -53,14 +53,13 @@ namespace VALRELIO.Services.ESignature.Web.WebService.ESignature
                 Int64 resultVal;
                 if (!Int64.TryParse(val, out resultVal))
                 {
-                    ESServerEncryptResult tempResult = new ESServerEncryptResult 
+                    rtResult.Add(new ESServerEncryptResult 
                     {
                         UserID = val,
                         Success = false,
                         ErrorCode = "",
                         ErrorMessage = "用户ID须为64位整数"
-                    };
-                    rtResult.Add(tempResult);
+                    });
                     continue;
                 }
                 rtResult.Add(ESignServiceProxy.Instance.ServerEncryptByUserId(resultVal, dataBase64));
@@ -100,14 +99,13 @@ namespace VALRELIO.Services.ESignature.Web.WebService.ESignature
                 Int64 resultVal;
                 if (!Int64.TryParse(val, out resultVal))
                 {
-                    ESServerEncryptResult tempResult = new ESServerEncryptResult
+                    rtResult.Add(new ESServerEncryptResult
                     {
                         UserID = val,
                         Success = false,
                         ErrorCode = "",
                         ErrorMessage = "用户ID须为64位整数"
-                    };
-                    rtResult.Add(tempResult);
+                    });
                     continue;
                 }
                 rtResult.Add(ESignServiceProxy.Instance.ServerEncryptShortStringByUserId(resultVal, shortString));
