@@ -50,8 +50,8 @@ namespace VALRELIO.Services.ESignature.Web.WebService.ESignature
             
             foreach (string val in userIDs)
             {
-                Int64 resultVal;
-                if (!Int64.TryParse(val, out resultVal))
+                Int64 userID;
+                if (!Int64.TryParse(val, out userID))
                 {
                     rtResult.Add(new ESServerEncryptResult 
                     {
@@ -62,7 +62,7 @@ namespace VALRELIO.Services.ESignature.Web.WebService.ESignature
                     });
                     continue;
                 }
-                rtResult.Add(ESignServiceProxy.Instance.ServerEncryptByUserId(resultVal, dataBase64));
+                rtResult.Add(ESignServiceProxy.Instance.ServerEncryptByUserId(userID, dataBase64));
             }
 
             return rtResult;
@@ -96,8 +96,8 @@ namespace VALRELIO.Services.ESignature.Web.WebService.ESignature
             
             foreach (string val in userIDs)
             {
-                Int64 resultVal;
-                if (!Int64.TryParse(val, out resultVal))
+                Int64 userID;
+                if (!Int64.TryParse(val, out userID))
                 {
                     rtResult.Add(new ESServerEncryptResult
                     {
@@ -108,7 +108,7 @@ namespace VALRELIO.Services.ESignature.Web.WebService.ESignature
                     });
                     continue;
                 }
-                rtResult.Add(ESignServiceProxy.Instance.ServerEncryptShortStringByUserId(resultVal, shortString));
+                rtResult.Add(ESignServiceProxy.Instance.ServerEncryptShortStringByUserId(userID, shortString));
             }
             return rtResult;
         }
